@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security;
@@ -7,15 +8,19 @@ using System.Windows.Forms;
 
 internal static unsafe partial class Module1
 {
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_ZdlPvj")]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void delete(void* p0, uint p1);
 
-	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_Znwj")]
+	[SuppressUnmanagedCodeSecurity]
+	internal static extern void* @new(uint p0);
+
+	[DllImport("libopencv_core.so.406", EntryPoint = "_ZN2cv3Mat7releaseEv")]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void cv_Mat_release(cv.Mat* p0);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libopencv_core.so.406", EntryPoint = "_ZN2cv8fastFreeEPv", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	internal static extern void cv_fastFree(void* p0);
@@ -88,6 +93,28 @@ internal static unsafe partial class Module1
 	{
 		GCHandle handle = (GCHandle)new IntPtr(*(void**)c);
 		return (Project1.FormModuleCodeWin)handle.Target;
+	}
+
+	/// <summary>
+	/// Zeroes the 700 bytes of the base object and sets the input count at offset 252 and the
+	/// output count at 256. A parameter form is kept through a GCHandle at offset 244, with the
+	/// flag at 248 set so that ProcVirtualToggleParamWindow shows it.
+	/// </summary>
+	[SecuritySafeCritical]
+	internal static ProcVirtual* ProcVirtualCtor(ProcVirtual* c, int inputCount, int outputCount, Form paramForm)
+	{
+		for (int i = 0; i < 700; i++)
+		{
+			*((byte*)c + i) = 0;
+		}
+		*(int*)((byte*)c + 252) = inputCount;
+		*(int*)((byte*)c + 256) = outputCount;
+		if (paramForm != null)
+		{
+			*(void**)((byte*)c + 244) = GCHandle.ToIntPtr(GCHandle.Alloc(paramForm)).ToPointer();
+			*((byte*)c + 248) = 1;
+		}
+		return c;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -170,6 +197,50 @@ internal static unsafe partial class Module1
 		((int*)((byte*)c + 636))[index] = ctype;
 	}
 
+	/// <summary>
+	/// Input connections live at offset 264, one 8-byte Connection an input. The output the input
+	/// used before is released and the new source output gains a reference.
+	/// </summary>
+	internal static void ProcVirtualSetInput(ProcVirtual* c, int index, Connection* source)
+	{
+		Connection* input = (Connection*)((byte*)c + 264 + index * 8);
+		if (*(void**)input != null)
+		{
+			ProcVirtualRelease(*(ProcVirtual**)input, *(int*)((byte*)input + 4));
+		}
+		*(void**)input = *(void**)source;
+		*(int*)((byte*)input + 4) = *(int*)((byte*)source + 4);
+		if (*(void**)source != null)
+		{
+			ProcVirtualAddRef(*(ProcVirtual**)source, *(int*)((byte*)source + 4));
+		}
+	}
+
+	/// <summary>
+	/// Releases the source of each connected input, deletes every output and frees the handle of
+	/// the parameter form.
+	/// </summary>
+	[SecuritySafeCritical]
+	internal static void avp(ProcVirtual* c)
+	{
+		for (int i = 0; i < *(int*)((byte*)c + 252); i++)
+		{
+			Connection* input = (Connection*)((byte*)c + 264 + i * 8);
+			if (*(void**)input != null)
+			{
+				ProcVirtualRelease(*(ProcVirtual**)input, *(int*)((byte*)input + 4));
+			}
+		}
+		for (int i = 0; i < *(int*)((byte*)c + 256); i++)
+		{
+			ProcVirtualDeleteOutput(c, i);
+		}
+		if (*((byte*)c + 248) != 0)
+		{
+			((GCHandle)new IntPtr(*(void**)((byte*)c + 244))).Free();
+		}
+	}
+
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool ProcVirtualCheckType(ProcVirtual* c, int* inType, int* outType)
 	{
@@ -219,6 +290,31 @@ internal static unsafe partial class Module1
 			dest++;
 		} while (ch != 0);
 		*((byte*)c + 260) = 1;
+	}
+
+	/// <summary>
+	/// Writes the name as one line of the stream, whose first pointer is a GCHandle of a TextWriter.
+	/// </summary>
+	[SecuritySafeCritical]
+	internal static void aws(ProcVirtual* c, std.db* stream)
+	{
+		TextWriter writer = (TextWriter)((GCHandle)new IntPtr(*(void**)stream)).Target;
+		writer.WriteLine(new string((sbyte*)c + 4));
+	}
+
+	/// <summary>
+	/// Reads one line as the name. Setting the name marks the module modified, so the flag is
+	/// cleared afterwards: a module just loaded is unmodified.
+	/// </summary>
+	[SecuritySafeCritical]
+	internal static void awt(ProcVirtual* c, std.ej* stream)
+	{
+		TextReader reader = (TextReader)((GCHandle)new IntPtr(*(void**)stream)).Target;
+		StrToAnsi name;
+		StrToAnsiCtor(&name, reader.ReadLine());
+		ProcVirtualSetName(c, *(sbyte**)&name);
+		StrToAnsiDtor(&name);
+		*((byte*)c + 260) = 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -828,10 +924,79 @@ internal static unsafe partial class Module1
 		return *intype == 16;
 	}
 
+	/// <summary>
+	/// Appends the frame at the output that input 0 is connected to, to the file named in the
+	/// parameter at offset 704. No source or no frame writes nothing.
+	/// </summary>
+	internal static void bkr(Proc_VideoWriter* c)
+	{
+		ProcVirtual* source = *(ProcVirtual**)((byte*)c + 264);
+		if (source == null)
+		{
+			return;
+		}
+		cv.Mat* frame = ProcVirtualGetOutput(source, *(int*)((byte*)c + 268));
+		if (frame != null)
+		{
+			cv.VideoWriter.Append(new string(replaceBackSlash((sbyte*)c + 704)), frame);
+		}
+	}
+
 	internal static void VideoWriterProcess(Proc_VideoWriter* c, cv.Mat** @out)
 	{
 		ProcVirtualProcess((ProcVirtual*)c, @out);
 		bkr(c);
+	}
+
+	/// <summary>
+	/// The module's inputs are the outputs of an input proxy at offset 700, a ProcThrough that
+	/// ProcModuleGetConnection reaches with -100 to -1. The code window is kept through a GCHandle
+	/// at offset 836.
+	/// </summary>
+	[SecuritySafeCritical]
+	internal static ProcModule* ProcModuleCtor(ProcModule* c, int inputCount, int outputCount)
+	{
+		ProcVirtualCtor((ProcVirtual*)c, inputCount, outputCount, null);
+		*(void**)((byte*)c + 700) = ProcVirtualCtor((ProcVirtual*)@new(700u), inputCount, inputCount, null);
+		*(int*)((byte*)c + 828) = 0;
+		*(void**)((byte*)c + 836) = GCHandle.ToIntPtr(GCHandle.Alloc(new Project1.FormModuleCodeWin())).ToPointer();
+		return c;
+	}
+
+	/// <summary>
+	/// Up to 30 modules are held from offset 708, with their count at 828; a module past that is
+	/// not added.
+	/// </summary>
+	internal static void ProcModuleAddProc(ProcModule* c, ProcVirtual* proc)
+	{
+		int count = *(int*)((byte*)c + 828);
+		if (count < 30)
+		{
+			((ProcVirtual**)((byte*)c + 708))[count] = proc;
+			*(int*)((byte*)c + 828) = count + 1;
+			*((byte*)c + 260) = 1;
+		}
+	}
+
+	/// <summary>
+	/// Destroys and frees the module at the index and moves the later ones down. An index out of
+	/// range, such as -1 on an empty module, changes nothing.
+	/// </summary>
+	internal static void blv(ProcModule* c, int index)
+	{
+		int count = *(int*)((byte*)c + 828);
+		if (index >= 0 && index < count)
+		{
+			ProcVirtual** procs = (ProcVirtual**)((byte*)c + 708);
+			avp(procs[index]);
+			delete(procs[index], 700u);
+			for (int i = index; i < count - 1; i++)
+			{
+				procs[i] = procs[i + 1];
+			}
+			*(int*)((byte*)c + 828) = count - 1;
+			*((byte*)c + 260) = 1;
+		}
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -902,6 +1067,30 @@ internal static unsafe partial class Module1
 			}
 		}
 		return result;
+	}
+
+	/// <summary>
+	/// Appends a connection for each output of proc that something uses, after the entries
+	/// already in con up to the first one with no module, and returns how many it appended.
+	/// </summary>
+	internal static int bmb(ProcModule* c, ProcVirtual* proc, Connection* con)
+	{
+		int next = 0;
+		while (*(void**)((byte*)con + next * 8) != null)
+		{
+			next++;
+		}
+		int added = 0;
+		for (int i = 0; i < *(int*)((byte*)proc + 256); i++)
+		{
+			if (ProcVirtualRefCount(proc, i) > 0)
+			{
+				*(void**)((byte*)con + (next + added) * 8) = proc;
+				*(int*)((byte*)con + (next + added) * 8 + 4) = i;
+				added++;
+			}
+		}
+		return added;
 	}
 
 	internal static int ProcModuleCollectConnections(ProcModule* c, Connection* con)
