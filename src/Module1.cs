@@ -814,9 +814,11 @@ internal static unsafe partial class Module1
 			{
 				return false;
 			}
-			// This also runs when an input is negative and adds its decoded bits, so an
-			// unconnected input still changes the channel total.
-			channels = (type >> 3 & 511) + channels + 1;
+			// An unconnected input, whose type is negative, adds no channels.
+			if (type >= 0)
+			{
+				channels = (type >> 3 & 511) + channels + 1;
+			}
 		}
 		*outType = channels * 8 + (depth & 7) - 8;
 		return true;

@@ -91,6 +91,7 @@ public unsafe class TypeRules
 		// C has two inputs and three outputs.
 		Assert.Equal(40, R(Module1.MergeCheckType((Proc_merge*)C, Types(16, 16), Out)));
 		Assert.Equal(No, R(Module1.MergeCheckType((Proc_merge*)C, Types(16, 21), Out)));
+		Assert.Equal(0, R(Module1.MergeCheckType((Proc_merge*)C, Types(0, -1), Out)));
 		Assert.Equal(No, R(Module1.MergeCheckType((Proc_merge*)C, Types(-1, 0), Out)));
 		Assert.True(Module1.SplitCheckType((Proc_split*)C, Types(13), Out));
 		Assert.Equal(new[] { 5, 5, 0 }, new[] { Out[0], Out[1], Out[2] });
