@@ -217,19 +217,17 @@ internal static unsafe partial class Module1
 	}
 
 	/// <summary>
-	/// Releases the source of each connected input, deletes every output and frees the handle of
-	/// the parameter form.
+	/// Disconnects each input, which releases its source, deletes every output and frees the
+	/// handle of the parameter form.
 	/// </summary>
 	[SecuritySafeCritical]
 	internal static void avp(ProcVirtual* c)
 	{
+		Connection none;
+		ConnectionCtor(&none);
 		for (int i = 0; i < *(int*)((byte*)c + 252); i++)
 		{
-			Connection* input = (Connection*)((byte*)c + 264 + i * 8);
-			if (*(void**)input != null)
-			{
-				ProcVirtualRelease(*(ProcVirtual**)input, *(int*)((byte*)input + 4));
-			}
+			ProcVirtualSetInput(c, i, &none);
 		}
 		for (int i = 0; i < *(int*)((byte*)c + 256); i++)
 		{
