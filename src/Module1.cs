@@ -540,12 +540,13 @@ internal static unsafe partial class Module1
 	{
 		int type = *intype;
 		// Depth 7 is rejected. The output keeps the input channel bits and takes its depth from
-		// the parameter at offset 728.
+		// the parameter at offset 728, or keeps the input depth when that parameter is negative.
 		if ((type & 7) == 7)
 		{
 			return false;
 		}
-		*outType = (type >> 3 & 511) * 8 + (*(int*)((byte*)c + 728) & 7);
+		int rtype = *(int*)((byte*)c + 728);
+		*outType = (type >> 3 & 511) * 8 + ((rtype < 0 ? type : rtype) & 7);
 		return true;
 	}
 

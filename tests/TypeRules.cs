@@ -48,6 +48,9 @@ public unsafe class TypeRules
 		Set(728, 5);
 		Assert.Equal(21, R(Module1.ConvertToCheckType((Proc_convertTo*)C, Types(16), Out)));
 		Assert.Equal(No, R(Module1.ConvertToCheckType((Proc_convertTo*)C, Types(15), Out)));
+		// The default target type, -1, keeps the input depth.
+		Module1.InitConvertToParam((convertTo_Param*)(C + 704));
+		Assert.Equal(16, R(Module1.ConvertToCheckType((Proc_convertTo*)C, Types(16), Out)));
 		Assert.Equal(18, R(Module1.CvtColorCheckType((Proc_cvtColor*)C, Types(18), Out)));
 		Assert.Equal(No, R(Module1.CvtColorCheckType((Proc_cvtColor*)C, Types(17), Out)));
 		Assert.Equal(8, R(Module1.FastNlMeansDenoisingCheckType((Proc_fastNlMeansDenoising*)C, Types(8), Out)));
