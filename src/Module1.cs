@@ -382,6 +382,7 @@ internal static unsafe partial class Module1
 				y1 += stepY;
 			}
 		}
+		pen.Dispose();
 	}
 
 	internal static void StraightWire(int startX, int startY, int endX, int endY, Graphics g, int clType)
