@@ -221,7 +221,7 @@ internal static unsafe partial class Module1
 	/// handle of the parameter form.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal static void avp(ProcVirtual* c)
+	internal static void ProcVirtualDtor(ProcVirtual* c)
 	{
 		Connection none;
 		ConnectionCtor(&none);
@@ -294,7 +294,7 @@ internal static unsafe partial class Module1
 	/// Writes the name as one line of the stream, whose first pointer is a GCHandle of a TextWriter.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal static void aws(ProcVirtual* c, std.db* stream)
+	internal static void ProcVirtualSave(ProcVirtual* c, std.db* stream)
 	{
 		TextWriter writer = (TextWriter)((GCHandle)new IntPtr(*(void**)stream)).Target;
 		writer.WriteLine(new string((sbyte*)c + 4));
@@ -305,7 +305,7 @@ internal static unsafe partial class Module1
 	/// cleared afterwards: a module just loaded is unmodified.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal static void awt(ProcVirtual* c, std.ej* stream)
+	internal static void ProcVirtualLoad(ProcVirtual* c, std.ej* stream)
 	{
 		TextReader reader = (TextReader)((GCHandle)new IntPtr(*(void**)stream)).Target;
 		StrToAnsi name;
@@ -646,13 +646,13 @@ internal static unsafe partial class Module1
 
 	internal static int EqualizeHistSave(Proc_equalizeHist* c, std.db* stream)
 	{
-		aws((ProcVirtual*)c, stream);
+		ProcVirtualSave((ProcVirtual*)c, stream);
 		return 0;
 	}
 
 	internal static int EqualizeHistLoad(Proc_equalizeHist* c, std.ej* stream)
 	{
-		awt((ProcVirtual*)c, stream);
+		ProcVirtualLoad((ProcVirtual*)c, stream);
 		return 0;
 	}
 
@@ -930,7 +930,7 @@ internal static unsafe partial class Module1
 	/// Appends the frame at the output that input 0 is connected to, to the file named in the
 	/// parameter at offset 704. No source or no frame writes nothing.
 	/// </summary>
-	internal static void bkr(Proc_VideoWriter* c)
+	internal static void VideoWriterWriteFrame(Proc_VideoWriter* c)
 	{
 		ProcVirtual* source = *(ProcVirtual**)((byte*)c + 264);
 		if (source == null)
@@ -947,7 +947,7 @@ internal static unsafe partial class Module1
 	internal static void VideoWriterProcess(Proc_VideoWriter* c, cv.Mat** @out)
 	{
 		ProcVirtualProcess((ProcVirtual*)c, @out);
-		bkr(c);
+		VideoWriterWriteFrame(c);
 	}
 
 	/// <summary>
@@ -984,13 +984,13 @@ internal static unsafe partial class Module1
 	/// Destroys and frees the module at the index and moves the later ones down. An index out of
 	/// range, such as -1 on an empty module, changes nothing.
 	/// </summary>
-	internal static void blv(ProcModule* c, int index)
+	internal static void ProcModuleRemoveProc(ProcModule* c, int index)
 	{
 		int count = *(int*)((byte*)c + 828);
 		if (index >= 0 && index < count)
 		{
 			ProcVirtual** procs = (ProcVirtual**)((byte*)c + 708);
-			avp(procs[index]);
+			ProcVirtualDtor(procs[index]);
 			delete(procs[index], 700u);
 			for (int i = index; i < count - 1; i++)
 			{
@@ -1014,7 +1014,7 @@ internal static unsafe partial class Module1
 
 	internal static void ProcModuleRemoveLastProc(ProcModule* c)
 	{
-		blv(c, *(int*)((byte*)c + 828) - 1);
+		ProcModuleRemoveProc(c, *(int*)((byte*)c + 828) - 1);
 	}
 
 	/// <summary>
@@ -1075,7 +1075,7 @@ internal static unsafe partial class Module1
 	/// Appends a connection for each output of proc that something uses, after the entries
 	/// already in con up to the first one with no module, and returns how many it appended.
 	/// </summary>
-	internal static int bmb(ProcModule* c, ProcVirtual* proc, Connection* con)
+	internal static int ProcModuleAppendConnections(ProcModule* c, ProcVirtual* proc, Connection* con)
 	{
 		int next = 0;
 		while (*(void**)((byte*)con + next * 8) != null)
@@ -1103,13 +1103,13 @@ internal static unsafe partial class Module1
 		{
 			*(void**)((byte*)con + i * 8) = null;
 		}
-		int total = bmb(c, *(ProcVirtual**)((byte*)c + 700), con);
+		int total = ProcModuleAppendConnections(c, *(ProcVirtual**)((byte*)c + 700), con);
 		ProcVirtual** procs = (ProcVirtual**)((byte*)c + 708);
 		// The object at offset 700 is collected first, then the modules from last to first, and
 		// the counts are added together.
 		for (int i = *(int*)((byte*)c + 828) - 1; i >= 0; i--)
 		{
-			total = bmb(c, procs[i], con) + total;
+			total = ProcModuleAppendConnections(c, procs[i], con) + total;
 		}
 		return total;
 	}
@@ -1124,7 +1124,7 @@ internal static unsafe partial class Module1
 
 	internal static void ProcThroughDtor(ProcThrough* c)
 	{
-		avp((ProcVirtual*)c);
+		ProcVirtualDtor((ProcVirtual*)c);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
