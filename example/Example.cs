@@ -43,7 +43,7 @@ internal static unsafe class Example
 		}
 
 		Module1.ProcModuleShowCodeWindow(module);
-		Console.WriteLine("code window visible: " + Module1.GetCodeWindow((tg*)((byte*)module + 836)).Visible);
+		Console.WriteLine("code window visible: " + Module1.GetCodeWindow((gcroot_FormModuleCodeWin*)((byte*)module + 836)).Visible);
 		Module1.ProcModuleRemoveLastProc(module);
 		Console.WriteLine("procs left: " + *(int*)((byte*)module + 828));
 	}

@@ -80,7 +80,7 @@ internal static unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static Form GetParamForm(mm* c)
+	internal static Form GetParamForm(gcroot_Form* c)
 	{
 		// The first pointer-sized field holds a GCHandle to the parameter form, so the handle must
 		// stay allocated for as long as this object can be shown.
@@ -89,7 +89,7 @@ internal static unsafe partial class Module1
 	}
 
 	[SecuritySafeCritical]
-	internal static Project1.FormModuleCodeWin GetCodeWindow(tg* c)
+	internal static Project1.FormModuleCodeWin GetCodeWindow(gcroot_FormModuleCodeWin* c)
 	{
 		GCHandle handle = (GCHandle)new IntPtr(*(void**)c);
 		return (Project1.FormModuleCodeWin)handle.Target;
@@ -251,7 +251,7 @@ internal static unsafe partial class Module1
 		// without a form ignore the request.
 		if (*((byte*)c + 248) != 0)
 		{
-			mm* paramForm = (mm*)((byte*)c + 244);
+			gcroot_Form* paramForm = (gcroot_Form*)((byte*)c + 244);
 			if (!GetParamForm(paramForm).Visible)
 			{
 				GetParamForm(paramForm).Show();
@@ -294,7 +294,7 @@ internal static unsafe partial class Module1
 	/// Writes the name as one line of the stream, whose first pointer is a GCHandle of a TextWriter.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal static void ProcVirtualSave(ProcVirtual* c, std.db* stream)
+	internal static void ProcVirtualSave(ProcVirtual* c, std.ostream* stream)
 	{
 		TextWriter writer = (TextWriter)((GCHandle)new IntPtr(*(void**)stream)).Target;
 		writer.WriteLine(new string((sbyte*)c + 4));
@@ -305,7 +305,7 @@ internal static unsafe partial class Module1
 	/// cleared afterwards: a module just loaded is unmodified.
 	/// </summary>
 	[SecuritySafeCritical]
-	internal static void ProcVirtualLoad(ProcVirtual* c, std.ej* stream)
+	internal static void ProcVirtualLoad(ProcVirtual* c, std.istream* stream)
 	{
 		TextReader reader = (TextReader)((GCHandle)new IntPtr(*(void**)stream)).Target;
 		StrToAnsi name;
@@ -644,13 +644,13 @@ internal static unsafe partial class Module1
 		return true;
 	}
 
-	internal static int EqualizeHistSave(Proc_equalizeHist* c, std.db* stream)
+	internal static int EqualizeHistSave(Proc_equalizeHist* c, std.ostream* stream)
 	{
 		ProcVirtualSave((ProcVirtual*)c, stream);
 		return 0;
 	}
 
-	internal static int EqualizeHistLoad(Proc_equalizeHist* c, std.ej* stream)
+	internal static int EqualizeHistLoad(Proc_equalizeHist* c, std.istream* stream)
 	{
 		ProcVirtualLoad((ProcVirtual*)c, stream);
 		return 0;
@@ -1117,7 +1117,7 @@ internal static unsafe partial class Module1
 	internal static void ProcModuleShowCodeWindow(ProcModule* c)
 	{
 		// Show is followed by BringToFront so an already open window also comes to the top.
-		tg* codeWindow = (tg*)((byte*)c + 836);
+		gcroot_FormModuleCodeWin* codeWindow = (gcroot_FormModuleCodeWin*)((byte*)c + 836);
 		GetCodeWindow(codeWindow).Show();
 		GetCodeWindow(codeWindow).BringToFront();
 	}

@@ -8,8 +8,8 @@ namespace cv
 
 [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct Connection { }
 [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct StrToAnsi { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct mm { }
-[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct tg { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_Form { }
+[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct gcroot_FormModuleCodeWin { }
 [StructLayout(LayoutKind.Sequential, Size = 700)] internal struct ProcVirtual { }
 [StructLayout(LayoutKind.Sequential, Size = 700)] internal struct ProcStandardOut { }
 [StructLayout(LayoutKind.Sequential, Size = 700)] internal struct ProcThrough { }

@@ -1,10 +1,9 @@
 using System.Runtime.InteropServices;
 
 // Stand-ins for the C++ standard streams that the save and load functions take: the first
-// pointer of each is a GCHandle of a TextWriter (db, the output stream) or a TextReader (ej, the
-// input stream).
+// pointer of each is a GCHandle of a TextWriter (ostream) or a TextReader (istream).
 namespace std
 {
-	[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct db { }
-	[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ej { }
+	[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ostream { }
+	[StructLayout(LayoutKind.Sequential, Size = 4)] internal struct istream { }
 }

@@ -175,7 +175,7 @@ public unsafe class Modules
 	{
 		ProcModule* m = Module();
 		Module1.ProcModuleShowCodeWindow(m);
-		Assert.True(Module1.GetCodeWindow((tg*)((byte*)m + 836)).Visible);
+		Assert.True(Module1.GetCodeWindow((gcroot_FormModuleCodeWin*)((byte*)m + 836)).Visible);
 	}
 
 	[Fact]
@@ -186,9 +186,9 @@ public unsafe class Modules
 		Module1.ProcVirtualSetName(a, Ansi("equalize"));
 		StringWriter text = new StringWriter();
 		IntPtr writer = GCHandle.ToIntPtr(GCHandle.Alloc(text));
-		Module1.EqualizeHistSave((Proc_equalizeHist*)a, (std.db*)&writer);
+		Module1.EqualizeHistSave((Proc_equalizeHist*)a, (std.ostream*)&writer);
 		IntPtr reader = GCHandle.ToIntPtr(GCHandle.Alloc(new StringReader(text.ToString())));
-		Module1.EqualizeHistLoad((Proc_equalizeHist*)b, (std.ej*)&reader);
+		Module1.EqualizeHistLoad((Proc_equalizeHist*)b, (std.istream*)&reader);
 		Assert.Equal("equalize", new string((sbyte*)b + 4));
 		Assert.False(Module1.ProcVirtualIsModified(b));
 	}
