@@ -10,20 +10,20 @@ internal static unsafe partial class Module1
 {
 	[DllImport("libstdc++.so.6", EntryPoint = "_ZdlPvj")]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void delete(void* p0, uint p1);
+	internal static extern void delete(void* p, uint size);
 
 	[DllImport("libstdc++.so.6", EntryPoint = "_Znwj")]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void* @new(uint p0);
+	internal static extern void* @new(uint size);
 
 	[DllImport("libopencv_core.so.406", EntryPoint = "_ZN2cv3Mat7releaseEv")]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void cv_Mat_release(cv.Mat* p0);
+	internal static extern void cv_Mat_release(cv.Mat* m);
 
 	[DllImport("libopencv_core.so.406", EntryPoint = "_ZN2cv8fastFreeEPv", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	internal static extern void cv_fastFree(void* p0);
+	internal static extern void cv_fastFree(void* p);
 
 	/// <summary>
 	/// Releases the matrix data first, then frees the step buffer only when it is not the inline
