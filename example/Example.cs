@@ -8,10 +8,10 @@ internal static unsafe class Example
 {
 	private static void Main(string[] args)
 	{
-		ProcModule* module = Module1.ProcModuleCtor((ProcModule*)Module1.@new(840u), 1, 1);
-		Proc_cvtColor* cvtColor = (Proc_cvtColor*)Module1.ProcVirtualCtor((ProcVirtual*)Module1.@new(708u), 1, 1, null);
+		ProcModule* module = Module1.ProcModuleCtor((ProcModule*)Module1.@new((uint)sizeof(ProcModule)), 1, 1);
+		Proc_cvtColor* cvtColor = (Proc_cvtColor*)Module1.ProcVirtualCtor((ProcVirtual*)Module1.@new((uint)sizeof(Proc_cvtColor)), 1, 1, null);
 		Module1.InitCvtColorParam((cvtColor_Param*)((byte*)cvtColor + 700));
-		Proc_split* split = (Proc_split*)Module1.ProcVirtualCtor((ProcVirtual*)Module1.@new(700u), 1, 3, null);
+		Proc_split* split = (Proc_split*)Module1.ProcVirtualCtor((ProcVirtual*)Module1.@new((uint)sizeof(Proc_split)), 1, 3, null);
 		Module1.ProcModuleAddProc(module, (ProcVirtual*)cvtColor);
 		Module1.ProcModuleAddProc(module, (ProcVirtual*)split);
 		Connection con;

@@ -40,7 +40,7 @@ internal static unsafe partial class Module1
 		}
 		if ((flags & 1u) != 0u)
 		{
-			delete(c, 56u);
+			delete(c, (uint)sizeof(cv.Mat));
 		}
 		return c;
 	}
@@ -103,7 +103,7 @@ internal static unsafe partial class Module1
 	[SecuritySafeCritical]
 	internal static ProcVirtual* ProcVirtualCtor(ProcVirtual* c, int inputCount, int outputCount, Form paramForm)
 	{
-		for (int i = 0; i < 700; i++)
+		for (int i = 0; i < sizeof(ProcVirtual); i++)
 		{
 			*((byte*)c + i) = 0;
 		}
@@ -959,7 +959,7 @@ internal static unsafe partial class Module1
 	internal static ProcModule* ProcModuleCtor(ProcModule* c, int inputCount, int outputCount)
 	{
 		ProcVirtualCtor((ProcVirtual*)c, inputCount, outputCount, null);
-		*(void**)((byte*)c + 700) = ProcVirtualCtor((ProcVirtual*)@new(700u), inputCount, inputCount, null);
+		*(void**)((byte*)c + 700) = ProcVirtualCtor((ProcVirtual*)@new((uint)sizeof(ProcThrough)), inputCount, inputCount, null);
 		*(int*)((byte*)c + 828) = 0;
 		*(void**)((byte*)c + 836) = GCHandle.ToIntPtr(GCHandle.Alloc(new Project1.FormModuleCodeWin())).ToPointer();
 		return c;
@@ -991,7 +991,7 @@ internal static unsafe partial class Module1
 		{
 			ProcVirtual** procs = (ProcVirtual**)((byte*)c + 708);
 			ProcVirtualDtor(procs[index]);
-			delete(procs[index], 700u);
+			delete(procs[index], (uint)sizeof(ProcVirtual));
 			for (int i = index; i < count - 1; i++)
 			{
 				procs[i] = procs[i + 1];

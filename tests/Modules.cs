@@ -16,7 +16,7 @@ public unsafe class Modules
 
 	static cv.Mat* Mat(int rows, int cols, int type)
 	{
-		cv.Mat* m = (cv.Mat*)Module1.@new(56);
+		cv.Mat* m = (cv.Mat*)Module1.@new((uint)sizeof(cv.Mat));
 		MatCtor(m, rows, cols, type);
 		return m;
 	}
@@ -26,7 +26,7 @@ public unsafe class Modules
 
 	static ProcModule* Module(params IntPtr[] procs)
 	{
-		ProcModule* m = Module1.ProcModuleCtor((ProcModule*)Module1.@new(840), 1, 1);
+		ProcModule* m = Module1.ProcModuleCtor((ProcModule*)Module1.@new((uint)sizeof(ProcModule)), 1, 1);
 		foreach (IntPtr proc in procs)
 		{
 			Module1.ProcModuleAddProc(m, (ProcVirtual*)proc);
@@ -60,7 +60,7 @@ public unsafe class Modules
 		ProcVirtual* a = Proc(0, 2);
 		int* sizes = stackalloc int[] { 2, 3, 4 };
 		Outputs(a)[0] = Mat(2, 3, 16);
-		Outputs(a)[1] = (cv.Mat*)Module1.@new(56);
+		Outputs(a)[1] = (cv.Mat*)Module1.@new((uint)sizeof(cv.Mat));
 		MatCtor(Outputs(a)[1], 3, sizes, 0);
 		Outputs(a)[2] = Outputs(a)[0];
 		Module1.ProcVirtualDeleteOutput(a, 0);
