@@ -47,8 +47,7 @@ internal static unsafe partial class Module1
 
 	internal static StrToAnsi* StrToAnsiCtor(StrToAnsi* c, string text)
 	{
-		IntPtr ansi = Marshal.StringToHGlobalAnsi(text);
-		*(void**)c = ansi.ToPointer();
+		*(void**)c = Marshal.StringToHGlobalAnsi(text).ToPointer();
 		return c;
 	}
 
@@ -84,15 +83,13 @@ internal static unsafe partial class Module1
 	{
 		// The first pointer-sized field holds a GCHandle to the parameter form, so the handle must
 		// stay allocated for as long as this object can be shown.
-		GCHandle handle = (GCHandle)new IntPtr(*(void**)c);
-		return (Form)handle.Target;
+		return (Form)((GCHandle)new IntPtr(*(void**)c)).Target;
 	}
 
 	[SecuritySafeCritical]
 	internal static Project1.FormModuleCodeWin GetCodeWindow(gcroot_FormModuleCodeWin* c)
 	{
-		GCHandle handle = (GCHandle)new IntPtr(*(void**)c);
-		return (Project1.FormModuleCodeWin)handle.Target;
+		return (Project1.FormModuleCodeWin)((GCHandle)new IntPtr(*(void**)c)).Target;
 	}
 
 	/// <summary>
@@ -134,7 +131,6 @@ internal static unsafe partial class Module1
 			{
 				cv_Mat_release(output);
 			}
-			count = *(int*)((byte*)c + 256);
 		}
 	}
 
@@ -333,7 +329,7 @@ internal static unsafe partial class Module1
 		int dy = SY - EY;
 		// The +1 keeps length above zero, so a zero-length wire does not divide by zero in the
 		// step calculation.
-		int length = (int)(Math.Sqrt((double)(dy * dy + dx * dx)) + 1d);
+		int length = (int)(Math.Sqrt(dy * dy + dx * dx) + 1d);
 		int stepY = dx * 3 / length;
 		int stepX = dy * -3 / length;
 		// The low three bits of the type pick the colour; any value from 7 upward uses gray.
@@ -1029,11 +1025,11 @@ internal static unsafe partial class Module1
 		{
 			ProcVirtual** procs = (ProcVirtual**)((byte*)c + 708);
 			ProcVirtual* moved = procs[from];
-			for (int i = from; i < *(int*)((byte*)c + 828) - 1; i++)
+			for (int i = from; i < count - 1; i++)
 			{
 				procs[i] = procs[i + 1];
 			}
-			for (int i = *(int*)((byte*)c + 828) - 1; i > to; i--)
+			for (int i = count - 1; i > to; i--)
 			{
 				procs[i] = procs[i - 1];
 			}
